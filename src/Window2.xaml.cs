@@ -22,6 +22,7 @@ namespace JimiPlayer {
 			if (this.IsEnabled) {
 				e.Cancel = true;	// canceled as calling return-pressed methods
 				owner2.Activate();
+				return;
 			}
 			dt.Stop();
 		}
@@ -336,7 +337,7 @@ namespace JimiPlayer {
 			} else {
 				btnPlayPause.Content = "Pause";
 			}
-			btnPlayPause.IsEnabled = true;
+			btnPlayPause.IsEnabled = isMediaLoaded;
 		}
 
 		private void i_AddTime (int sign) {

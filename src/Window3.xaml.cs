@@ -37,8 +37,9 @@ namespace JimiPlayer
             {
                 ratio = 0;
             }
-            // The dialog stays open unless the ratio is positive.
-            if (ratio > 0)
+            // The dialog stays open unless the ratio is positive and finite (a zero width gives
+            // infinity).
+            if (ratio > 0 && !double.IsInfinity(ratio))
             {
                 DialogResult = true;
             }
