@@ -26,7 +26,7 @@ namespace JimiPlayer
 		{
 			// ウインドウを閉じる
 			// ウインドウを非表示・無効のまま終了
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				// Each child window is hidden and disabled before Close, so it shuts down without
 				// showing or taking input again.
@@ -40,9 +40,9 @@ namespace JimiPlayer
 		{
 			// サブウィンドウを３つ作る
 			playing = t_playing.none;
-			w = new Window2[3];
-			m = new MediaElement[3];
-			for(int i=0; i<3; i++)
+			w = new Window2[MyCommon.WCOUNT];
+			m = new MediaElement[MyCommon.WCOUNT];
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				w[i] = new Window2();
 				w[i].o_SetOwner2(this);
@@ -60,7 +60,7 @@ namespace JimiPlayer
 			}
 
 			// ウインドウの重なり優先度
-			for(int i=2; i>=0; i--)
+			for(int i=MyCommon.WCOUNT-1; i>=0; i--)
 			{
 				// Activating in reverse order leaves the main window (index 0) on top, then sub1,
 				// then sub2.
@@ -80,7 +80,7 @@ namespace JimiPlayer
 			// main, sub1 and sub2.
 			for(int i=0; i+1<cmds.Length; i++)
 			{
-				if(i >= 3)
+				if(i >= MyCommon.WCOUNT)
 					break;
 				w[i].o_FileLoad(cmds[i+1]);
 			}
@@ -103,7 +103,7 @@ namespace JimiPlayer
 			// Dropped files fill the channels in order, and any beyond the third are ignored.
 			for(int i=0; i<dropFiles.Length; i++)
 			{
-				if(i >= 3)
+				if(i >= MyCommon.WCOUNT)
 					break;
 				w[i].o_FileLoad(dropFiles[i]);
 			}
@@ -119,11 +119,11 @@ namespace JimiPlayer
 
 			if(btnPlayPause.Content.ToString() == "Play")
 			{
-				for(int i=0; i<3; i++)
+				for(int i=0; i<MyCommon.WCOUNT; i++)
 				{
 					w[i].o_SetPlaying(true);
 				}
-				for(int i=0; i<3; i++)
+				for(int i=0; i<MyCommon.WCOUNT; i++)
 				{
 					m[i].Play(); // 再生
 				}
@@ -131,11 +131,11 @@ namespace JimiPlayer
 			}
 			else
 			{
-				for(int i=0; i<3; i++)
+				for(int i=0; i<MyCommon.WCOUNT; i++)
 				{
 					w[i].o_SetPlaying(false);
 				}
-				for(int i=0; i<3; i++)
+				for(int i=0; i<MyCommon.WCOUNT; i++)
 				{
 					m[i].Pause(); // 停止
 				}
@@ -151,11 +151,11 @@ namespace JimiPlayer
 		private void btnStop_Click(object sender, RoutedEventArgs e)
 		{
 			// まず停止する
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				m[i].Stop();
 			}
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				w[i].o_SetPlaying(false);
 			}
@@ -167,7 +167,7 @@ namespace JimiPlayer
 		private void btnMute_Click(object sender, RoutedEventArgs e)
 		{
 			bool isMute = true;
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				if(!m[i].IsMuted)
 				{
@@ -178,7 +178,7 @@ namespace JimiPlayer
 			// If every channel is already muted, all are unmuted and the volume sliders are
 			// enabled again. Otherwise all are muted and the sliders are locked.
 			slider2.IsEnabled = isMute;
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				m[i].IsMuted = !isMute;
 				w[i].slider2.IsEnabled =  isMute;
@@ -193,7 +193,7 @@ namespace JimiPlayer
 			// Unparsable or non-positive text leaves speed at zero, which sets every channel to
 			// zero speed.
 			if(speed <= 0) { speed = 0; txtSpeed.Text = "0.0"; }
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				m[i].SpeedRatio = speed;
 			}
@@ -263,7 +263,7 @@ namespace JimiPlayer
 		{
 			// 全体の音量
 			if(w == null) return;
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				if(w[i] == null) return;
 				w[i].slider2.Value = slider2.Value;
@@ -282,12 +282,12 @@ namespace JimiPlayer
 			// If any channel differs from main the state is mix. Otherwise it is all or none,
 			// following main.
 			int i;
-			for(i=1; i<3; i++)
+			for(i=1; i<MyCommon.WCOUNT; i++)
 			{
 				if(old != w[i].o_GetPlaying())
 					break;
 			}
-			if(i < 3)
+			if(i < MyCommon.WCOUNT)
 				playing = t_playing.mix;
 			else if(old == true)
 				playing = t_playing.all;
@@ -322,7 +322,7 @@ namespace JimiPlayer
 			int.TryParse(cbAddTime.Text, out deltaMilliSec);
 			TimeSpan deltaTS = new TimeSpan(0, 0, 0, 0, sign * deltaMilliSec);
 
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				TimeSpan now = m[i].Position;
 				now = now.Add(deltaTS);
@@ -342,7 +342,7 @@ namespace JimiPlayer
 		// シークバーの更新
 		private void i_SeekBarUpdate()
 		{
-			for(int i=0; i<3; i++)
+			for(int i=0; i<MyCommon.WCOUNT; i++)
 			{
 				w[i].o_SeekBarUpdate();
 			}
