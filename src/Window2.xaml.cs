@@ -77,7 +77,7 @@ namespace JimiPlayer {
 			// 0.5625; Free (-1) stays negative and the early return below leaves the window
 			// unsized.
 			if (aspectRatio == -2 && mediaElement1.NaturalVideoHeight > 0 && mediaElement1.NaturalVideoWidth > 0) {
-				ar = (double)mediaElement1.NaturalVideoHeight / (double)mediaElement1.NaturalVideoWidth;
+				ar = (double)mediaElement1.NaturalVideoHeight / mediaElement1.NaturalVideoWidth;
 			}
 			if (ar <= 0) return;
 			if (mediaElement1.ActualWidth <= 0 && mediaElement1.ActualHeight <= 0) return;
@@ -409,7 +409,7 @@ namespace JimiPlayer {
 					// The custom dialog is seeded with the current ratio, or the video's own ratio
 					// when Auto or Free is active.
 					if (arnow <= 0 && mediaElement1.NaturalVideoHeight > 0 && mediaElement1.NaturalVideoWidth > 0) {
-						arnow = (double)mediaElement1.NaturalVideoHeight / (double)mediaElement1.NaturalVideoWidth;
+						arnow = (double)mediaElement1.NaturalVideoHeight / mediaElement1.NaturalVideoWidth;
 					}
 					Window3 AspectRatio = new Window3(arnow);
 					bool? result = AspectRatio.ShowDialog();
@@ -520,7 +520,7 @@ namespace JimiPlayer {
 			useHeight = useHeight * windowSizeRatio / 100;
 			double ar = aspectRatio;
 			if (aspectRatio == -2 && mediaElement1.NaturalVideoHeight > 0 && mediaElement1.NaturalVideoWidth > 0) {
-				ar = (double)mediaElement1.NaturalVideoHeight / (double)mediaElement1.NaturalVideoWidth;
+				ar = (double)mediaElement1.NaturalVideoHeight / mediaElement1.NaturalVideoWidth;
 			}
 			if (ar > 0) {
 				useHeight = useWidth * ar;
