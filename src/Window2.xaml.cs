@@ -341,11 +341,11 @@ namespace JimiPlayer {
 		}
 
 		private void i_AddTime (int sign) {
-			int iv;
+			int deltaMilliSec;
 			// An unparsable step leaves 0 and the jump does nothing; a negative result is clamped
 			// to the start of the media.
-			int.TryParse(cbAddTime.Text, out iv);
-			TimeSpan ts = new TimeSpan(0, 0, 0, 0, sign * iv);
+			int.TryParse(cbAddTime.Text, out deltaMilliSec);
+			TimeSpan ts = new TimeSpan(0, 0, 0, 0, sign * deltaMilliSec);
 			TimeSpan val = mediaElement1.Position;
 			val = val.Add(ts);
 			try {
@@ -411,11 +411,11 @@ namespace JimiPlayer {
 					if (arnow <= 0 && mediaElement1.NaturalVideoHeight > 0 && mediaElement1.NaturalVideoWidth > 0) {
 						arnow = (double)mediaElement1.NaturalVideoHeight / mediaElement1.NaturalVideoWidth;
 					}
-					Window3 AspectRatio = new Window3(arnow);
-					bool? result = AspectRatio.ShowDialog();
+					Window3 aspectRatioDialog = new Window3(arnow);
+					bool? result = aspectRatioDialog.ShowDialog();
 					if (result == true) {
-						if (AspectRatio.ratio > 0) {
-							aspectRatio = AspectRatio.ratio;
+						if (aspectRatioDialog.ratio > 0) {
+							aspectRatio = aspectRatioDialog.ratio;
 						}
 					} else {
 						// On cancel, the Custom item is unchecked only if another item in the menu
@@ -452,11 +452,11 @@ namespace JimiPlayer {
 				if (windowRatio <= 0) {
 					windowRatio = 100;
 				}
-				Window4 WindowSize = new Window4(windowRatio);
-				bool? result = WindowSize.ShowDialog();
+				Window4 windowSizeDialog = new Window4(windowRatio);
+				bool? result = windowSizeDialog.ShowDialog();
 				if (result == true) {
-					if (WindowSize.ratio > 0) {
-						windowSizeRatio = WindowSize.ratio;
+					if (windowSizeDialog.ratio > 0) {
+						windowSizeRatio = windowSizeDialog.ratio;
 					}
 				} else {
 					// Same rule as the aspect ratio menu: cancel keeps Custom checked only when it
