@@ -278,18 +278,18 @@ namespace JimiPlayer
 		public void o_ChangedPlaying(int index, bool isPlaying)
 		{
 			// playing の計算
-			bool old = w[0].o_GetPlaying();
+			bool mainPlaying = w[0].o_GetPlaying();
 			// If any channel differs from main the state is mix. Otherwise it is all or none,
 			// following main.
 			int i;
 			for(i=1; i<MyCommon.WCOUNT; i++)
 			{
-				if(old != w[i].o_GetPlaying())
+				if(mainPlaying != w[i].o_GetPlaying())
 					break;
 			}
 			if(i < MyCommon.WCOUNT)
 				playing = t_playing.mix;
-			else if(old == true)
+			else if(mainPlaying == true)
 				playing = t_playing.all;
 			else
 				playing = t_playing.none;
